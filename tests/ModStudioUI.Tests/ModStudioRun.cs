@@ -7,8 +7,9 @@ using System.Threading.Tasks;
 namespace ModStudioUI.Tests
 {
 	/// <summary>
-	/// A temporary working folder holding the program, EALABuild.dll and a Mods folder, where the
-	/// real ModStudioUI.exe is started under mono the way the README starts it.
+	/// A temporary working folder holding the program, EALABuild.dll, the default build script and
+	/// a Mods folder, where the real ModStudioUI.exe is started under mono the way the README
+	/// starts it.
 	/// </summary>
 	public class ModStudioRun : IDisposable
 	{
@@ -20,7 +21,7 @@ namespace ModStudioUI.Tests
 		{
 			string bin = AppDomain.CurrentDomain.BaseDirectory;
 			Directory.CreateDirectory(Path.Combine(this.Dir, "Mods"));
-			foreach (string name in new string[]{"ModStudioUI.exe", "EALABuild.dll"})
+			foreach (string name in new string[]{"ModStudioUI.exe", "EALABuild.dll", "defaultscript.cs"})
 			{
 				File.Copy(Path.Combine(bin, name), Path.Combine(this.Dir, name));
 			}
