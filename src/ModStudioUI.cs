@@ -631,6 +631,7 @@ namespace IxleVel
 			// remaining output is then read here.
 			processRunning = false;
 			if (redirectOutput) {
+				this.currentProcessOutputReader.Join();
 				string input;
 				string line = "";
 				// Plain lines are gathered into one block. A tagged line first flushes the block
@@ -1354,7 +1355,7 @@ namespace IxleVel
 				string returnVal = "";
 				string input = null;
 				int i = 0;
-				while ((input = this.currentRunningProcess.StandardOutput.ReadLine()) != null && i < MAX_READ_LINES)
+				while (i < MAX_READ_LINES && (input = this.currentRunningProcess.StandardOutput.ReadLine()) != null)
 				{
 					if (breakOnInputLine(input))
 					{
