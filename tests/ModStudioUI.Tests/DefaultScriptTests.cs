@@ -42,5 +42,19 @@ namespace ModStudioUI.Tests
 				Assert.False(Directory.Exists(run.PathOf("home/Mod User Data")));
 			}
 		}
+
+		[Fact]
+		public void UserDataLeafNameFromTheRegistryNamesTheInstallFolder()
+		{
+			using (ModStudioRun run = new ModStudioRun())
+			{
+				run.Write("Mods/MyMod/readme.txt", "hello");
+				// Mono keeps the registry in files, here in the working folder.
+				run.Write("registry/LocalMachine/software/electronic arts/electronic arts/red alert 3/values.xml",
+					"<values><value name=\"UserDataLeafName\" type=\"string\">Leaf Data</value></values>");
+				Assert.Contains("Build Completed", run.Start("cmd,MyMod,MySku,2.5,2,4"));
+				Assert.True(File.Exists(run.PathOf("home/Leaf Data/Mods/MyMod/readme.txt")));
+			}
+		}
 	}
 }

@@ -36,8 +36,8 @@ namespace ModStudioUI.Tests
 			File.WriteAllText(this.PathOf(relative), content);
 		}
 		/// <summary>
-		/// Runs the program to its end (at most a minute) with HOME in the working folder, and keeps
-		/// its console output and exit code.
+		/// Runs the program to its end (at most a minute) with HOME and Mono's registry in the working
+		/// folder, and keeps its console output and exit code.
 		/// </summary>
 		public string Start(string arguments)
 		{
@@ -47,6 +47,7 @@ namespace ModStudioUI.Tests
 			info.RedirectStandardOutput = true;
 			info.RedirectStandardError = true;
 			info.EnvironmentVariables["HOME"] = this.PathOf("home");
+			info.EnvironmentVariables["MONO_REGISTRY_PATH"] = this.PathOf("registry");
 			using (Process process = Process.Start(info))
 			{
 				Task<string> output = process.StandardOutput.ReadToEndAsync();

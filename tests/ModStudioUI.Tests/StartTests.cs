@@ -30,5 +30,18 @@ namespace ModStudioUI.Tests
 				Assert.DoesNotContain("Building Mod", run.Output);
 			}
 		}
+
+		[Fact]
+		public void BuildScriptCompileErrorsAreShownInTheLog()
+		{
+			using (ModStudioRun run = new ModStudioRun())
+			{
+				run.Write("Mods/MyMod/a.txt", "a");
+				run.WriteStepScript("StepType.WRITE_FILE, undefinedArguments");
+				string output = run.Start("-script steps.cs cmd,MyMod,MyMod,1.0");
+				Assert.Contains("undefinedArguments", output);
+				Assert.DoesNotContain("Build Completed", output);
+			}
+		}
 	}
 }
