@@ -3,6 +3,11 @@ using System.Diagnostics;
 using System.IO;
 using System.Text;
 using System.Threading.Tasks;
+using Xunit;
+
+// One program at a time: a test that answers a dialog with a key press needs its window to have
+// the focus.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace ModStudioUI.Tests
 {
