@@ -23,6 +23,7 @@ namespace ModStudioUI.Tests
 				Assert.True(File.Exists(installed + "data/units.xml"));
 				Assert.True(File.Exists(installed + "MySku_2.5.skudef"));
 				// The script turns benchmarking on.
+				Assert.Contains("Step time taken", output);
 				Assert.Contains("Build time taken", output);
 			}
 		}

@@ -7,7 +7,8 @@ namespace ModStudioUI.Tests
 	{
 		/// <summary>
 		/// After a tool step, the test's script works the window's own controls as a user would:
-		/// double-clicks the Error Log entry, drags the splitter, saves and clears the Build Log.
+		/// double-clicks the Error Log entry, drags the splitter, saves and clears the Build Log,
+		/// and builds again with the Build Mod button.
 		/// </summary>
 		private const string Script = @"using System;
 using System.Collections.Generic;
@@ -16,6 +17,7 @@ using EALABuild;
 public class LogScript : EALABuildScript
 {
 	private object gui;
+	private bool rebuilt;
 	public void initialize() {}
 	public List<GUIElementData> GetModBuildGUIData() { return new List<GUIElementData>(); }
 	public void buildMod(string modName, Dictionary<string, object> options)
@@ -29,6 +31,12 @@ public class LogScript : EALABuildScript
 	}
 	public void onStepSuccess(int stepId)
 	{
+		if (this.rebuilt)
+		{
+			BuildHelper.getBuildGUI().onBuildComplete();
+			return;
+		}
+		this.rebuilt = true;
 		object tabs = this.field(""outputTabs""), log = this.field(""rtbGUIOutput""), tree = this.field(""tvErrorView"");
 		set(tabs, ""SelectedIndex"", 1);
 		set(tree, ""SelectedNode"", ((System.Collections.IList)get(this.field(""tnError""), ""Nodes""))[0]);
@@ -46,7 +54,7 @@ public class LogScript : EALABuildScript
 		call(this.field(""buttonSaveBuildLog""), ""PerformClick"");
 		call(this.field(""clearBuildLog""), ""PerformClick"");
 		Console.WriteLine(""Log length "" + ((string)get(log, ""Text"")).Length);
-		BuildHelper.getBuildGUI().onBuildComplete();
+		call(this.field(""buttonBuildMod""), ""PerformClick"");
 	}
 	public void onStepFailure(int stepId) {}
 	private object field(string name)
@@ -69,7 +77,7 @@ public class LogScript : EALABuildScript
 ";
 
 		[Fact]
-		public void ErrorLogJumpsSplitterKeepsItsMinimumAndBuildLogSavesAndClears()
+		public void ErrorLogJumpsSplitterKeepsItsMinimumBuildLogSavesAndClearsAndBuildModBuildsAgain()
 		{
 			using (ModStudioRun run = new ModStudioRun())
 			{
@@ -84,6 +92,8 @@ public class LogScript : EALABuildScript
 				Assert.Contains("Building Mod MyMod", saved);
 				Assert.Contains("[x] Error: bad", saved);
 				Assert.Contains("Log length 0", output);
+				Assert.Equal(2, output.Split(new string[]{"Building Mod MyMod"}, System.StringSplitOptions.None).Length - 1);
+				Assert.Contains("Build Completed", output);
 			}
 		}
 	}
