@@ -631,6 +631,8 @@ namespace IxleVel
 			// remaining output is then read here.
 			processRunning = false;
 			if (redirectOutput) {
+				// The reader's last pass ends first, so a "Critical:" line it reads is counted
+				// before the outcome is reported.
 				this.currentProcessOutputReader.Join();
 				string input;
 				string line = "";
