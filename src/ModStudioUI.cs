@@ -450,16 +450,15 @@ namespace IxleVel
 			}
 		}
 		/// <summary>
-		/// Success is reported only when the folder is created. If it already exists, neither
-		/// success nor failure is reported for the step.
+		/// Success is reported when the folder is created or already exists.
 		/// </summary>
 		public void createDirectoryImpl(CreateDirectoryArguments args)
 		{
 			try{
 				if(!Directory.Exists(args.Path)){
 						Directory.CreateDirectory(args.Path);
-						onStepSuccess();
 				}
+				onStepSuccess();
 			}catch(Exception ex){
 				displayLine(ex.Message);
 				onStepFailure();
@@ -628,8 +627,11 @@ namespace IxleVel
 		private void executableExited(object sender, EventArgs e)
 		{
 			// Clearing processRunning stops the reader thread after its current pass. The
-			// remaining output is then read here.
-			processRunning = false;
+			// remaining output is then read here. The lock is held by launchExecutable until it
+			// has started the process and the reader.
+			lock (this.currentRunningProcess) {
+				processRunning = false;
+			}
 			if (redirectOutput) {
 				// The reader's last pass ends first, so a "Critical:" line it reads is counted
 				// before the outcome is reported.
@@ -729,43 +731,45 @@ namespace IxleVel
 						FileStream       file = new FileStream(this.buildscript, FileMode.Open, FileAccess.Read);
 						Byte[]           hash = sha.ComputeHash(file);
 						file.Close();
-						FileStream           stream    = new FileStream(serializeName, FileMode.Open);
-						BinaryReader         reader    = new BinaryReader(stream);
-						int                  hashLength = reader.ReadInt32();
-						// The saved values are ignored when the hash length or any hash byte
-						// differs, so stale options from an edited script are never applied.
-						bool same = hashLength == hash.Length;
-						if(same)
+						// A damaged file that makes a read throw is closed all the same.
+						using (FileStream stream = new FileStream(serializeName, FileMode.Open))
 						{
-							Byte[] otherHash = reader.ReadBytes(hashLength);
-							same = otherHash.Length == hash.Length;
-							for(int i = 0 ; i < otherHash.Length ; ++i) 
-							{
-								if(otherHash[i] != hash[i])
-								{
-									same = false;
-									break;
-								}
-							}
+							BinaryReader         reader    = new BinaryReader(stream);
+							int                  hashLength = reader.ReadInt32();
+							// The saved values are ignored when the hash length or any hash byte
+							// differs, so stale options from an edited script are never applied.
+							bool same = hashLength == hash.Length;
 							if(same)
 							{
-								storedGUIData = new Dictionary<string, object>();
-								int count = reader.ReadInt32();
-								for(int i = 0 ; i < count ; ++i)
+								Byte[] otherHash = reader.ReadBytes(hashLength);
+								same = otherHash.Length == hash.Length;
+								for(int i = 0 ; i < otherHash.Length ; ++i) 
 								{
-									string key = reader.ReadString();
-									if(reader.ReadBoolean())
+									if(otherHash[i] != hash[i])
 									{
-										storedGUIData[key] = reader.ReadBoolean();
+										same = false;
+										break;
 									}
-									else
+								}
+								if(same)
+								{
+									storedGUIData = new Dictionary<string, object>();
+									int count = reader.ReadInt32();
+									for(int i = 0 ; i < count ; ++i)
 									{
-										storedGUIData[key] = reader.ReadString();
+										string key = reader.ReadString();
+										if(reader.ReadBoolean())
+										{
+											storedGUIData[key] = reader.ReadBoolean();
+										}
+										else
+										{
+											storedGUIData[key] = reader.ReadString();
+										}
 									}
 								}
 							}
 						}
-						stream.Close();
 					}
 					// initialize runs even when no saved data was read. If the script failed to
 					// compile, the exception is shown in the log instead.
@@ -1208,13 +1212,19 @@ namespace IxleVel
 				// that a quick exit is not missed.
 				this.currentRunningProcess.Exited += new System.EventHandler(this.executableExited);
 				this.currentRunningProcess.EnableRaisingEvents = true;
-				this.currentRunningProcess.Start();
-				// processRunning is set before the reader thread starts so that its loop runs at
-				// least once.
-				this.processRunning = true;
-				if (args.RedirectOutput) {
-					this.currentProcessOutputReader = new System.Threading.Thread(new System.Threading.ThreadStart(this.readProcessOutputControl));
-					this.currentProcessOutputReader.Start();
+				// The Exited handler waits on this lock, so a tool that ends at once is handled only
+				// after processRunning is set and the reader thread has started.
+				lock (this.currentRunningProcess) {
+					this.currentRunningProcess.Start();
+					// processRunning is set before the reader thread starts so that its loop runs at
+					// least once.
+					this.processRunning = true;
+					if (args.RedirectOutput) {
+						// Standard error is read and dropped, so that a full pipe cannot block the tool.
+						this.currentRunningProcess.BeginErrorReadLine();
+						this.currentProcessOutputReader = new System.Threading.Thread(new System.Threading.ThreadStart(this.readProcessOutputControl));
+						this.currentProcessOutputReader.Start();
+					}
 				}
 				return true;
 			}
@@ -1231,7 +1241,7 @@ namespace IxleVel
 			parameters.GenerateInMemory = true;
 
 			CompilerResults results = provider.CompileAssemblyFromFile(parameters, new string[]{buildscript} );
-			if (results.Errors.Count > 0)
+			if (results.Errors.HasErrors)
 			{
 				foreach (CompilerError error in results.Errors)
 				{

@@ -96,14 +96,19 @@ namespace ModStudioUI.Tests
 			using (ModStudioRun run = new ModStudioRun())
 			{
 				run.Write("Mods/MyMod/a.txt", "a");
+				run.Write("existing/a.txt", "a");
 				run.WriteStepScript(
 					"StepType.CREATE_DIRECTORY, new CreateDirectoryArguments(){Path=\"made/dir\"}",
-					"StepType.WRITE_FILE, new WriteFileArguments(){Path=\"written/sub/file.txt\", Content=\"hello\"}");
+					"StepType.WRITE_FILE, new WriteFileArguments(){Path=\"written/sub/file.txt\", Content=\"hello\"}",
+					"StepType.CREATE_DIRECTORY, new CreateDirectoryArguments(){Path=\"existing\"}");
 				string output = run.Start("-script steps.cs cmd,MyMod,MyMod,1.0");
 				Assert.True(Directory.Exists(run.PathOf("made/dir")));
 				Assert.Contains("Step 1 succeeded", output);
 				Assert.Equal("hello", File.ReadAllText(run.PathOf("written/sub/file.txt")));
 				Assert.Contains("Step 2 succeeded", output);
+				// A folder that is already there is what the step asks for.
+				Assert.True(File.Exists(run.PathOf("existing/a.txt")));
+				Assert.Contains("Step 3 succeeded", output);
 			}
 		}
 	}

@@ -82,7 +82,7 @@ public class LogScript : EALABuildScript
 			using (ModStudioRun run = new ModStudioRun())
 			{
 				run.Write("Mods/MyMod/a.txt", "a");
-				run.Write("tool.sh", "sleep 0.5\necho plain\necho '[x] Error: bad'\necho after\n");
+				run.Write("tool.sh", "echo plain\necho '[x] Error: bad'\necho after\n");
 				run.Write("log.cs", Script);
 				string output = run.Start("-script log.cs cmd,MyMod,MyMod,1.0");
 				Assert.Contains("Tab 0 at: [x] Error: bad", output);

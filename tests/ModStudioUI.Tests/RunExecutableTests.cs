@@ -6,8 +6,7 @@ namespace ModStudioUI.Tests
 	public class RunExecutableTests
 	{
 		/// <summary>
-		/// Runs the test's shell script, which first waits: under Mono a process that ends before
-		/// Process.Start returns raises Exited before its output can be read.
+		/// Runs the test's shell script with its output redirected.
 		/// </summary>
 		private static string runTool(string tool)
 		{
@@ -20,7 +19,8 @@ namespace ModStudioUI.Tests
 			using (ModStudioRun run = new ModStudioRun())
 			{
 				run.Write("Mods/MyMod/a.txt", "a");
-				run.Write("tool.sh", "sleep 0.5\ni=1; while [ $i -le 40 ]; do echo line$i; i=$((i+1)); done\necho 'Warning: slow'\necho '[x] Error: bad'\n");
+				// Far more on standard error than a pipe holds: the tool ends only if it is read.
+				run.Write("tool.sh", "yes noise | head -n 50000 >&2\ni=1; while [ $i -le 40 ]; do echo line$i; i=$((i+1)); done\necho 'Warning: slow'\necho '[x] Error: bad'\n");
 				run.WriteStepScript(runTool("tool.sh"));
 				string output = run.Start("-script steps.cs cmd,MyMod,MyMod,1.0");
 				StringBuilder expected = new StringBuilder();
@@ -42,6 +42,7 @@ namespace ModStudioUI.Tests
 			using (ModStudioRun run = new ModStudioRun())
 			{
 				run.Write("Mods/MyMod/a.txt", "a");
+				// The tool waits first, so the reader thread is reading when the tool ends.
 				run.Write("tool.sh", "sleep 0.5\necho 'Critical: broken'\necho after\n");
 				run.WriteStepScript(runTool("tool.sh"));
 				string output = run.Start("-script steps.cs cmd,MyMod,MyMod,1.0");

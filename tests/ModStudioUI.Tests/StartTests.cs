@@ -1,3 +1,4 @@
+using System.IO;
 using Xunit;
 
 namespace ModStudioUI.Tests
@@ -32,7 +33,7 @@ namespace ModStudioUI.Tests
 		}
 
 		[Fact]
-		public void BuildScriptCompileErrorsAreShownInTheLog()
+		public void BuildScriptCompileErrorsAreShownInTheLogAndAWarningDoesNotStopIt()
 		{
 			using (ModStudioRun run = new ModStudioRun())
 			{
@@ -41,6 +42,12 @@ namespace ModStudioUI.Tests
 				string output = run.Start("-script steps.cs cmd,MyMod,MyMod,1.0");
 				Assert.Contains("undefinedArguments", output);
 				Assert.DoesNotContain("Build Completed", output);
+
+				// A warning alone does not stop the script from loading.
+				run.WriteStepScript();
+				run.Write("steps.cs", "#warning unchecked\n" + File.ReadAllText(run.PathOf("steps.cs")));
+				output = run.Start("-script steps.cs cmd,MyMod,MyMod,1.0");
+				Assert.Contains("Build Completed", output);
 			}
 		}
 	}
