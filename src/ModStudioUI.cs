@@ -156,18 +156,18 @@ namespace IxleVel
 			// from the .guidata file.
 			foreach(KeyValuePair<string, Control> kp in generatedModGUIData){
 				if(kp.Value.GetType() == typeof(CheckBox)){
-					CheckBox only_choice = (CheckBox)kp.Value;
-					only_choice.Checked = options.Contains(kp.Key);
+					CheckBox checkBox = (CheckBox)kp.Value;
+					checkBox.Checked = options.Contains(kp.Key);
 				}else if(kp.Value.GetType() == typeof(TextBox)){
-					TextBox modDesc = (TextBox)kp.Value;
+					TextBox textBox = (TextBox)kp.Value;
 					// Only the text boxes keyed "modversion" and "skudefname" take values from the
 					// command line. Other text boxes keep the text they already hold.
 					switch(kp.Key){
 					case "modversion":
-						modDesc.Text = version;
+						textBox.Text = version;
 						break;
 					case "skudefname":
-						modDesc.Text = name;
+						textBox.Text = name;
 						break;
 					}
 				}
