@@ -87,12 +87,11 @@ namespace IxleVel
 				// gives project P, name M, version 1.0 and the options "step2" and "step5". The
 				// empty field is dropped.
 				if (param.StartsWith("cmd,")) {
-					int j = 0;
 					string[] vals = param.Substring(4).Split (',');
-					// j counts fields and always moves with y. The first three fields fill the
-					// project, name and version, and each "continue" skips the option code below.
-					for(int y = 0 ; y < vals.Length; ++j, ++y) {
-						string val = vals[y];
+					// j counts fields. The first three fields fill the project, name and version,
+					// and each "continue" skips the option code below.
+					for(int j = 0 ; j < vals.Length; ++j) {
+						string val = vals[j];
 						switch(j){
 						case 0:
 							projectName = val;
