@@ -824,7 +824,7 @@ namespace IxleVel
 				
 				// 50 is a base height. The form is resized only if the panel setup succeeded and
 				// added the group box height.
-				int resizeC = 50;
+				int formHeight = 50;
 				//Initialise mod build panel
 				try{
 					this.inputModGUIData = this.buildScriptInstance.GetModBuildGUIData();
@@ -848,7 +848,7 @@ namespace IxleVel
 					// the button.
 					this.flwModOptions.Height = this.grpModBuildOptions.Height + this.buttonBuildMod.Height + this.cmbMods.Height + 20;
 					this.grpModBuildOptions.Controls.Add(this.modGUIPanel);
-					resizeC += this.grpModBuild.Height;
+					formHeight += this.grpModBuild.Height;
 				}catch(Exception ex){
 					this.rtbGUIOutput.AppendText(ex.Message);
 				}
@@ -859,8 +859,8 @@ namespace IxleVel
 				// folder.
 				this.brwsrDocumentation.Navigate("file://" + Environment.CurrentDirectory + "/Documentation/index.htm");
 				
-				if(resizeC > 50){
-					this.Height = resizeC;
+				if(formHeight > 50){
+					this.Height = formHeight;
 				}
 			}catch(Exception ex){
 				MessageBox.Show("Uncaught Exception: " + ex.Message);
