@@ -1441,8 +1441,7 @@ namespace IxleVel
 			}
 			switch (typeOfStep) {
 				case StepType.EXECUTABLE_LAUNCH:
-					RunExecutableArguments runArgs = (RunExecutableArguments)args;
-					if (!launchExecutable(runArgs))
+					if (!launchExecutable((RunExecutableArguments)args))
 						onStepFailure();
 					break;
 				case StepType.COPY_FILES:
